@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VALNEVIK.Brivodex.API.Projections;
-using VALNEVIK.Brivodex.API.Entities.PayrollAU;
-using VALNEVIK.Brivodex.API.Entities;
+using VALNEVIK.Huxley.API.Projections;
+using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.ARLive.PayrollEngine.Utility;
 
 namespace VALNEVIK.ARLive.PayrollEngine

@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using VALNEVIK.Brivodex.API.Projections;
-using VALNEVIK.Brivodex.API.Entities.PayrollAU;
-using VALNEVIK.Brivodex.API.DTO;
-using VALNEVIK.Brivodex.API.Entities;
+using VALNEVIK.Huxley.API.Projections;
+using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.API.DTO;
+using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.ARLive.PayrollEngine.Utility;
 
 namespace VALNEVIK.ARLive.PayrollEngine

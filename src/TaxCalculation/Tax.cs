@@ -47,6 +47,17 @@ namespace VALNEVIK.ARLive.PayrollEngine.TaxCalculation
         
         private static void ValidateArgumentsForTax(IPayRun payRun, IDictionary<int, IPayrollCategoryProjection> payrollCategories, IDictionary<ulong, IEmployeePayrollCategoryRegistersProjection> payrollHistories, int[] associatedTaxPayrollCategoryIds, ITaxTableProjection taxScale, IEmployeePayrollDetailProjection employeePayrollDetails, IEmployeePaymentTemplate employeePaymentTemplate)
         {
+            if (payRun == null || payrollCategories == null || payrollHistories == null || associatedTaxPayrollCategoryIds == null ||
+                taxScale == null || employeePayrollDetails == null || employeePaymentTemplate == null)
+            {
+                throw new ArgumentNullException();
+            }
+
+            // The wages are averaged over the pays in this run, so a run with none is refused.
+            if (payRun.LeaveInAdvancePeriod + payRun.StandardPayPeriod <= 0)
+            {
+                throw new ArgumentException("The total pays this pay cannot be 0");
+            }
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Projections;
 using VALNEVIK.Huxley.API.Extensions;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.API.Enums.Payroll;
 
 namespace VALNEVIK.ARLive.PayrollEngine.TaxCalculation
 {
@@ -62,9 +63,9 @@ namespace VALNEVIK.ARLive.PayrollEngine.TaxCalculation
             var totalHourlyWage = GetYtdByPayrollCategoryType(employeeHistories, PayrollCategoryType.HourlyWage, _associatedCalculationPayrollCategoryIds);
             var totalSuperannuationDeductionBeforeTax = GetYtdByPayrollCategoryType(employeeHistories, PayrollCategoryType.SuperannuationDeductionBeforeTax, _associatedCalculationPayrollCategoryIds);
 
-            // Hourly wages are subtracted here, not added as in the current-pay total, and the
-            // result is floored before use.
-            var totalTaxableWages = totalSalaryWage - totalHourlyWage -
+            // Salary plus hourly wages less superannuation before tax, as in the current-pay
+            // total; the result is floored before use.
+            var totalTaxableWages = totalSalaryWage + totalHourlyWage -
                                     totalSuperannuationDeductionBeforeTax;
             return totalTaxableWages.FloorToZero();
         }
@@ -81,7 +82,10 @@ namespace VALNEVIK.ARLive.PayrollEngine.TaxCalculation
             var payrollCategory = _payrollCategories.GetPayrollCategoryById(payrollCategoryId);
 
             // A category that cannot be found is treated as having no type, so it matches no type
-            // that is being summed.
+            // that is being summed. A wage category counts as a salary or hourly wage by its
+            // WageType.
+            if (payrollCategory?.Type == PayrollCategoryType.Wage)
+                return payrollCategory.WageType == WagePayrollCategoryType.HourlyWage ? PayrollCategoryType.HourlyWage : PayrollCategoryType.SalaryWage;
             return payrollCategory?.Type ?? PayrollCategoryType.NoType;
         }
 

@@ -11,7 +11,7 @@ using VALNEVIK.ARLive.Dynamic;
 
 namespace VALNEVIK.ARLive.PayrollEngine.Utility
 {
-	public class PayrollUtility
+	public static class PayrollUtility
 	{
 		private static IList<ITaxTableProjection> TaxTables;
 
@@ -26,7 +26,7 @@ namespace VALNEVIK.ARLive.PayrollEngine.Utility
 			return ( ( ulong ) employeePayrollDetailsId << 32 ) + ( ulong ) payrollCategoryId;
 		}
 
-		public static IEmployeePayrollDetailProjection GetEmployeePayrollDetailsByEmployeeId(IDictionary<int, IEmployeePayrollDetailProjection> dictionary, int employeeId)
+		public static IEmployeePayrollDetailProjection GetEmployeePayrollDetailsByEmployeeId(this IDictionary<int, IEmployeePayrollDetailProjection> dictionary, int employeeId)
 		{
 			IEmployeePayrollDetailProjection result;
 			if (dictionary.TryGetValue(employeeId, out result))
@@ -36,7 +36,7 @@ namespace VALNEVIK.ARLive.PayrollEngine.Utility
 			return null;
 		}
 
-		public static IPayrollCategoryProjection GetPayrollCategoryById(IDictionary<int, IPayrollCategoryProjection> dictionary, int payrollCategoryId)
+		public static IPayrollCategoryProjection GetPayrollCategoryById(this IDictionary<int, IPayrollCategoryProjection> dictionary, int payrollCategoryId)
 		{
 			IPayrollCategoryProjection result;
 			if (dictionary.TryGetValue(payrollCategoryId, out result))
@@ -61,6 +61,13 @@ namespace VALNEVIK.ARLive.PayrollEngine.Utility
 			Percent,
 			FixedDollar,
 			AtoDefault
+		}
+
+		public enum StandardCalculationLimitType
+		{
+			UserEntered,
+			Percentage,
+			FixedDollar
 		}
 
 		/// <summary>
@@ -103,7 +110,7 @@ namespace VALNEVIK.ARLive.PayrollEngine.Utility
 			{ "Half Medicare Exemption + FS", "Half Medicare Exemption" }
 		};
 
-		public static ITaxTableProjection GetTaxTableById(IList<ITaxTableProjection> taxTables, int? taxTableId)
+		public static ITaxTableProjection GetTaxTableById(this IList<ITaxTableProjection> taxTables, int? taxTableId)
 		{
 			// Caches the list in a static field that GetTaxTableByDescriptionForFinalPaySTSL reads
 			// later. That lookup needs this method to have run first, and the field is shared
