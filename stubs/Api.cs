@@ -14,10 +14,7 @@ namespace VALNEVIK.Huxley.API
     {
         public HuxleyApplicationException(ExceptionCodes code, string message) : base(message)
         {
-            Code = code;
         }
-
-        public ExceptionCodes Code { get; private set; }
     }
 }
 
@@ -94,8 +91,6 @@ namespace VALNEVIK.Huxley.API.Enums.Payroll
     public enum EmployeePaymentFrequency
     {
         Weekly,
-        Fortnightly,
-        Monthly,
         FinalPay
     }
 

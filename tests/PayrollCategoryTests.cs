@@ -13,6 +13,7 @@ namespace VALNEVIK.ARLive.PayrollEngine.Tests
         [InlineData(0, 50, 0, 0, 100)]          // per pay period, times the pays
         [InlineData(3, 2, 0, 0, 152)]           // per hour, times 38 hours and the pays
         [InlineData(1, 1200, 5, 1000, 200)]     // per month, less what December already paid
+        [InlineData(1, 1200, 5, 1300, 0)]       // per month, nothing once December paid it all
         [InlineData(4, 3000, 3, 2900, 100)]     // per quarter, less what October already paid
         [InlineData(2, 10000, 0, 9950, 50)]     // per year, less what July already paid
         public void FixedAmount_IsPaidPerPeriodAndCappedByHistory(int period, double amount, int paidMonth, double paidBefore, double expected)
