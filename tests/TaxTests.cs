@@ -1,5 +1,6 @@
 using System;
 using VALNEVIK.ARLive.PayrollEngine.TaxCalculation;
+using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Enums.Payroll;
 using VALNEVIK.Huxley.API.Extensions;
@@ -55,6 +56,20 @@ namespace VALNEVIK.ARLive.PayrollEngine.Tests
             payroll.Hourly.WithholdingVariationRate = 20m;
 
             Assert.Equal(228m, payroll.Tax(payroll.HourlyTemplate(), payroll.Hourly).CalculateAmount());
+        }
+
+        [Fact]
+        public void MonthlyPayEndingIn33Cents_GetsACentBeforeTheWeeklyConversion()
+        {
+            var payroll = new Payroll();
+            payroll.TaxTables.Add(Payroll.Table(2, "Tax Free Threshold", 2000m, 0.30m, 165.50m));
+            payroll.Salaried.TaxTableId = 2;
+            payroll.Salaried.PayFrequency = FrequencyOfPay.Monthly;
+            var template = payroll.SalariedTemplate();
+            template.GetEmployeePaymentTemplateFinancialLine(Payroll.BaseSalary).Amount.Value = 4333.33m;
+
+            // 4,333.34 is 1,000.99 a week, taxed 135, which is 585 a month.
+            Assert.Equal(585m, payroll.Tax(template, payroll.Salaried).CalculateAmount());
         }
 
         [Theory]

@@ -33,10 +33,10 @@ namespace VALNEVIK.ARLive.PayrollEngine.TaxCalculation
         {
             // totalPaysThisPay must be non-zero, or this division throws.
             var averagedTaxableIncome = totalWages / totalPaysThisPay;
-            if (payFrequency == FrequencyOfPay.Fortnightly)
+            if (payFrequency == FrequencyOfPay.Monthly)
             {
-                // A fortnightly average ending in exactly .33 gets .01 added, so 1000.33 becomes
-                // 1000.34 before the weekly conversion.
+                // A monthly average ending in exactly .33 gets .01 added, so 4333.33 becomes
+                // 4333.34 before the weekly conversion.
                 var isNeedAddOverFlow = averagedTaxableIncome - Math.Floor(averagedTaxableIncome) == .33m;
                 averagedTaxableIncome = isNeedAddOverFlow ? averagedTaxableIncome + .01m : averagedTaxableIncome;
             }
