@@ -426,9 +426,9 @@ namespace VALNEVIK.ARLive.PayrollEngine
                 case PayrollUtility.StandardTimePeriods.Hour:
 
                     // false leaves out salaried weekly hours, so only hourly wage line hours set
-                    // an hourly limit.
+                    // an hourly limit; like the fixed hourly amount, it counts every pay in the run.
                     result = limitAmount * GetPaymentHours(payrollCategoryType, employeePayrollDetails,
-                                 employeePaymentTemplate, defaultSalaryWagesPayrollCategoryId, false);
+                                 employeePaymentTemplate, defaultSalaryWagesPayrollCategoryId, false) * totalPaysThisPay;
                     break;
 
                 case PayrollUtility.StandardTimePeriods.Month:
@@ -542,11 +542,13 @@ namespace VALNEVIK.ARLive.PayrollEngine
             decimal threshold, IEmployeePaymentTemplate employeePaymentTemplate, IEmployeePayrollDetailProjection employeePayrollDetails,
             IDictionary<ulong, IEmployeePayrollCategoryRegistersProjection> payrollHistories, decimal numberOfPreviousPaysThisMonth)
         {
+            // A null list of associated categories counts as none, so there is nothing to charge.
+            var associatedPayrollCategoryIds = payrollCategory.AssociatedCalculationPayrollCategoryIds ?? new int[0];
             var totalAmountFromThisPay = GetTotalAmountForThisPay(employeePaymentTemplate,
-                payrollCategory.AssociatedCalculationPayrollCategoryIds);
+                associatedPayrollCategoryIds);
 
             var totalAmountFromPreviousPays =
-                payrollCategory.AssociatedCalculationPayrollCategoryIds.Sum(dependantPayrollCategory =>
+                associatedPayrollCategoryIds.Sum(dependantPayrollCategory =>
                     GetExistingPayment(payrollHistories, employeePayrollDetails.Id, dependantPayrollCategory, RangeType.Month,
                         payRun.PaymentDate));
 

@@ -329,11 +329,10 @@ namespace VALNEVIK.ARLive.PayrollEngine
 
 		private bool HasHourlyWagePayrollCategory()
 		{
-			// Throws if AssociatedCalculationPayrollCategoryIds is null. ApplyAnnualSuperCap
-			// guards against a null list, but this method does not.
+			// Like ApplyAnnualSuperCap, a null list of associated categories counts as none.
 			return _employeePaymentTemplate.Lines
 				.OfType<IEmployeePaymentTemplateHourlyWagesLine>()
-				.Any(l => _payrollCategory.AssociatedCalculationPayrollCategoryIds.Contains(l.HourlyWagesPayrollCategoryId));
+				.Any(l => _payrollCategory.AssociatedCalculationPayrollCategoryIds?.Contains(l.HourlyWagesPayrollCategoryId) == true);
 		}
 	}
 }

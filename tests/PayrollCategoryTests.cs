@@ -31,6 +31,25 @@ namespace VALNEVIK.ARLive.PayrollEngine.Tests
             Assert.Equal((decimal)expected, superannuation.CalculateAmount(payroll.HourlyTemplate(), Payroll.SuperGuarantee));
         }
 
+        [Fact]
+        public void HourlyLimit_CountsEveryPayInTheRun()
+        {
+            // 2 an hour for 38 hours over two pays is 152, and a limit of 2 an hour allows all of it.
+            var payroll = new Payroll();
+            payroll.PayRun.LeaveInAdvancePeriod = 1;
+            var category = payroll.Category(Payroll.SuperGuarantee);
+            category.CalculationBasis = 2;
+            category.ContributionBasis = null;
+            category.CalculationBasisPeriod = 3;
+            category.CalculationBasisAmount = 2m;
+            category.LimitType = 2;
+            category.LimitBasisPeriod = 3;
+            category.LimitAmount = 2m;
+            var superannuation = new SuperannuationExpense(payroll.PayRun, payroll.Settings, payroll.Employees, payroll.Categories, payroll.Histories);
+
+            Assert.Equal(152m, superannuation.CalculateAmount(payroll.HourlyTemplate(), Payroll.SuperGuarantee));
+        }
+
         [Theory]
         [InlineData(0, 57)]         // user entered: no limit
         [InlineData(1, 45.60)]      // 4% of the base wage

@@ -15,6 +15,17 @@ namespace VALNEVIK.ARLive.PayrollEngine.Tests
             Assert.Equal(0m, superannuation.CalculateAmount(payroll.HourlyTemplate(30m), Payroll.SuperGuarantee));
         }
 
+        [Fact]
+        public void UnderEighteenOnACategoryWithNoAssociatedList_GetsNothingWithoutFailing()
+        {
+            var payroll = new Payroll();
+            payroll.Hourly.DateOfBirth = new DateTime(2009, 6, 1);
+            payroll.Category(Payroll.SuperGuarantee).AssociatedCalculationPayrollCategoryIds = null;
+            var superannuation = new SuperannuationExpense(payroll.PayRun, payroll.Settings, payroll.Employees, payroll.Categories, payroll.Histories);
+
+            Assert.Equal(0m, superannuation.CalculateAmount(payroll.HourlyTemplate(30m), Payroll.SuperGuarantee));
+        }
+
         // 300 of wages this month, under a monthly threshold of 450 that applies until 1 July 2022.
         [Theory]
         [InlineData("2022-06-30", 0)]
