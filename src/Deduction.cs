@@ -157,10 +157,8 @@ namespace VALNEVIK.ARLive.PayrollEngine
             // With no matching lines the sum is 0.
             var userEnteredDeductions = _employeePayrollDetails.StandardPay.OfType<IEmployeePayrollDetailsUserDefinedDeductionLine>()
                     .Where(l => l.DeductionPayrollCategoryId == _deductionPayrollCategory.Id);
-            // The doubled plus is a unary plus and does nothing, so this is the same sum as in
-            // GetFixedDollarsAmount. For example, an entered 50 over 1 standard pay and 2 pays in
-            // advance gives 150.
-            var totalPayThisPay = _payRun.LeaveInAdvancePeriod + +_payRun.StandardPayPeriod;
+            // For example, an entered 50 over 1 standard pay and 2 pays in advance gives 150.
+            var totalPayThisPay = _payRun.LeaveInAdvancePeriod + _payRun.StandardPayPeriod;
             return userEnteredDeductions.Sum(l => l.Amount ?? 0) * totalPayThisPay;
         }
 

@@ -139,7 +139,7 @@ namespace VALNEVIK.ARLive.PayrollEngine
                 {
                     // Annual salary per pay divided by weekly pay period hours; e.g. 52000 / 26 /
                     // 40 = 50.00. A zero hours value throws DivideByZeroException.
-                    baseRate = (_employeePayrollDetails.AnnualSalary / (decimal)PayrollUtility.PaysPerYear[_employeePayrollDetails.PayFrequency]) / _employeePayrollDetails.WeeklyPayPeriodHours;
+                    baseRate = (_employeePayrollDetails.AnnualSalary / PayrollUtility.PaysPerYear[_employeePayrollDetails.PayFrequency]) / _employeePayrollDetails.WeeklyPayPeriodHours;
                 }
                 rate = _hourlyPayrollCategory.PayRateMultiplier.GetValueOrDefault() * baseRate;
             }

@@ -49,7 +49,7 @@ namespace VALNEVIK.ARLive.PayrollEngine
                 // Salaried rate is annual salary spread over pays per year and the weekly pay
                 // period hours; e.g. 52000 / (26 * 40) = 50.00 an hour. A zero
                 // WeeklyPayPeriodHours throws DivideByZeroException.
-                rate = _employeePayrollDetails.AnnualSalary / ((decimal)PayrollUtility.PaysPerYear[_employeePayrollDetails.PayFrequency] * _employeePayrollDetails.WeeklyPayPeriodHours);
+                rate = _employeePayrollDetails.AnnualSalary / (PayrollUtility.PaysPerYear[_employeePayrollDetails.PayFrequency] * _employeePayrollDetails.WeeklyPayPeriodHours);
             }
             return rate;
         }

@@ -19,7 +19,7 @@ namespace VALNEVIK.ARLive.PayrollEngine
 	public class SuperannuationExpense
 	{
 		private readonly IPayRun _payRun;
-		private readonly Huxley.API.Projections.IPayrollSettingsProjection _payrollSettings;
+		private readonly IPayrollSettingsProjection _payrollSettings;
 		private readonly IDictionary<int, IEmployeePayrollDetailProjection> _employeePayrollDetailsList;
 		private readonly IDictionary<int, IPayrollCategoryProjection> _payrollCategories;
 		private readonly IDictionary<ulong, IEmployeePayrollCategoryRegistersProjection> _payrollHistories;
@@ -68,7 +68,7 @@ namespace VALNEVIK.ARLive.PayrollEngine
 		/// </summary>
 		private readonly DateTime _2023FYStartDate = new DateTime(2022, 7, 1);
 
-		public SuperannuationExpense(IPayRun payRun, Huxley.API.Projections.IPayrollSettingsProjection payrollSettings, IDictionary<int, IEmployeePayrollDetailProjection> employeePayrollDetailsList,
+		public SuperannuationExpense(IPayRun payRun, IPayrollSettingsProjection payrollSettings, IDictionary<int, IEmployeePayrollDetailProjection> employeePayrollDetailsList,
 			IDictionary<int, IPayrollCategoryProjection> payrollCategories, IDictionary<ulong, IEmployeePayrollCategoryRegistersProjection> payrollHistories, bool isSuperContributionsCapEnabled = false)
 		{
 			// Validation runs before any field is assigned, so a rejected argument never leaves a
@@ -82,7 +82,7 @@ namespace VALNEVIK.ARLive.PayrollEngine
 			_isSuperContributionsCapEnabled = isSuperContributionsCapEnabled;
 		}
 
-		private static void ValidateArgumentsForSuperannuation(IPayRun payRun, Huxley.API.Projections.IPayrollSettingsProjection payrollSettings, IDictionary<int, IEmployeePayrollDetailProjection> employeePayrollDetailsList,
+		private static void ValidateArgumentsForSuperannuation(IPayRun payRun, IPayrollSettingsProjection payrollSettings, IDictionary<int, IEmployeePayrollDetailProjection> employeePayrollDetailsList,
 			IDictionary<int, IPayrollCategoryProjection> payrollCategories, IDictionary<ulong, IEmployeePayrollCategoryRegistersProjection> payrollHistories)
 		{
 			if (payRun == null || payrollSettings == null || employeePayrollDetailsList == null || payrollCategories == null || payrollHistories == null)
