@@ -121,23 +121,23 @@ namespace VALNEVIK.ARLive.PayrollEngine
 
         private decimal GetRawAmount()
         {
-            var r = default(Decimal);
+            var rawAmount = default(Decimal);
             // Basis 2 is fixed hours, 0 is user entered, and every other value, including
             // unexpected ones, falls to percentage hours.
             switch (_entitlementPayrollCategory.CalculationBasis)
             {
                 case FixedHoursCalculationBasis:
-                    r = GetFixedHours();
+                    rawAmount = GetFixedHours();
                     break;
                 case UserEnteredCalculationBasis:
                     //this is user entered amount, not calculated
-                    r = GetUserEnteredHours();
+                    rawAmount = GetUserEnteredHours();
                     break;
                 default:
-                    r = GetPercentageHours();
+                    rawAmount = GetPercentageHours();
                     break;
             }
-            return r;
+            return rawAmount;
         }
 
         private decimal GetPercentageHours()
@@ -168,7 +168,7 @@ namespace VALNEVIK.ARLive.PayrollEngine
 
         private decimal GetFixedHours()
         {
-            var totalHoursPerGlobalPeriod = _payRun.LeaveInAdvancePeriod + _payRun.StandardPayPeriod;
+            var totalPays = _payRun.LeaveInAdvancePeriod + _payRun.StandardPayPeriod;
 
             var rawAmount = PayrollCategory.BaseGetFixedAmount(_entitlementPayrollCategory.Id,
                                                                     _payRun,
@@ -179,7 +179,7 @@ namespace VALNEVIK.ARLive.PayrollEngine
                                                                     _employeePaymentTemplate,
                                                                     _payrollSettings.DefaultSalaryWagesPayrollCategoryId,
                                                                     _payrollHistories,
-                                                                    totalHoursPerGlobalPeriod);
+                                                                    totalPays);
 
             return rawAmount;
         }

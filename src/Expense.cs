@@ -177,9 +177,9 @@ namespace VALNEVIK.ARLive.PayrollEngine
         private decimal GetPercentageAmount(decimal threshold)
         {
             //call the bucketed PaymentTotal method to determine what base is in the payment. Include all financial lines in the payment.
-            var unappliedThreshold = PayrollCategory.PaymentTotal(_payRun, _payrollCategory, 0, _payrollCategory.CalculationBasisPercentage.GetValueOrDefault(), threshold, _employeePaymentTemplate, _employeePayrollDetails, _payrollHistories, 0);
+            var percentageAmount = PayrollCategory.PaymentTotal(_payRun, _payrollCategory, 0, _payrollCategory.CalculationBasisPercentage.GetValueOrDefault(), threshold, _employeePaymentTemplate, _employeePayrollDetails, _payrollHistories, 0);
 
-            return unappliedThreshold;
+            return percentageAmount;
         }
 
         private decimal GetFixedDollarsAmount()

@@ -37,8 +37,8 @@ namespace VALNEVIK.ARLive.PayrollEngine.TaxCalculation
             {
                 // A monthly average ending in exactly .33 gets .01 added, so 4333.33 becomes
                 // 4333.34 before the weekly conversion.
-                var isNeedAddOverFlow = averagedTaxableIncome - Math.Floor(averagedTaxableIncome) == .33m;
-                averagedTaxableIncome = isNeedAddOverFlow ? averagedTaxableIncome + .01m : averagedTaxableIncome;
+                var endsInThirtyThreeCents = averagedTaxableIncome - Math.Floor(averagedTaxableIncome) == .33m;
+                averagedTaxableIncome = endsInThirtyThreeCents ? averagedTaxableIncome + .01m : averagedTaxableIncome;
             }
 
             var rawWeeklyEquivalent = averagedTaxableIncome * PayrollUtility.PaysPerYear[payFrequency] /

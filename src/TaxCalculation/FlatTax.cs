@@ -18,10 +18,10 @@ namespace VALNEVIK.ARLive.PayrollEngine.TaxCalculation
         /// </summary>
         public decimal CalculateTax(decimal totalWages)
         {
-            var rawTotalWages = TaxCalculationUtility.CalculateRawTaxAmount(totalWages.FloorToZero(), _taxTable);
+            var rawTaxAmount = TaxCalculationUtility.CalculateRawTaxAmount(totalWages.FloorToZero(), _taxTable);
 
-            var rawAmountOfTax = _taxTable.AlwaysRoundDown ? rawTotalWages.FloorToZero() : rawTotalWages.Round(0);
-            return rawAmountOfTax;
+            var roundedTaxAmount = _taxTable.AlwaysRoundDown ? rawTaxAmount.FloorToZero() : rawTaxAmount.Round(0);
+            return roundedTaxAmount;
         }
     }
 }

@@ -41,8 +41,8 @@ namespace VALNEVIK.ARLive.PayrollEngine.TaxCalculation
             IDictionary<int, IPayrollCategoryProjection> _payrollCategories)
         {
             var totalFinalPayAmount = default(decimal);
-            var hourlyLine = PayrollCategory.GetHourlyWageLines(employeePaymentTemplate, associatedTaxPayrollCategoryIds);
-            foreach (var line in hourlyLine)
+            var hourlyLines = PayrollCategory.GetHourlyWageLines(employeePaymentTemplate, associatedTaxPayrollCategoryIds);
+            foreach (var line in hourlyLines)
             {
                 var payrollCategory = _payrollCategories.GetPayrollCategoryById(line.HourlyWagesPayrollCategoryId);
                 if (FinalPayrollCategories.Contains(payrollCategory.Description))

@@ -70,11 +70,11 @@ namespace VALNEVIK.ARLive.PayrollEngine.TaxCalculation
             return totalTaxableWages.FloorToZero();
         }
 
-        private IEnumerable<IEmployeePayrollCategoryRegistersProjection> GetEmployeePayrollHistory(int employeeId)
+        private IEnumerable<IEmployeePayrollCategoryRegistersProjection> GetEmployeePayrollHistory(int employeePayrollDetailsId)
         {
             // Registers for other employees are excluded; an employee with no history gives a
             // year-to-date total of zero.
-            return _payrollHistories.Values.Where(r => r.EmployeePayrollDetailsId == employeeId);
+            return _payrollHistories.Values.Where(r => r.EmployeePayrollDetailsId == employeePayrollDetailsId);
         }
 
         private PayrollCategoryType GetPayrollCategoryType(int payrollCategoryId)
@@ -103,11 +103,11 @@ namespace VALNEVIK.ARLive.PayrollEngine.TaxCalculation
                             : decimal.Zero);
             }
 
-        private decimal CalculateRawTaxAmountBasedOnYtd(decimal weeklyBasedSalary, decimal taxableYtd)
+        private decimal CalculateRawTaxAmountBasedOnYtd(decimal payBasedSalary, decimal taxableYtd)
         {
             // The bracket is chosen by the year-to-date figure, but its rate is applied to the
             // current pay amount and no fixed amount is subtracted.
-            return _taxTable.GetLineByAmount(taxableYtd).TaxRate * weeklyBasedSalary;
+            return _taxTable.GetLineByAmount(taxableYtd).TaxRate * payBasedSalary;
         }
 
         private static decimal CalculatePayBasedSalary(decimal totalPaysThisPay, decimal totalWages)

@@ -248,9 +248,9 @@ namespace VALNEVIK.ARLive.PayrollEngine.Visitor
             public int Compare(IPayrollDependencyOperation x, IPayrollDependencyOperation y)
             {
                 // When both types are ranked, the lower rank comes first; a tie returns 0.
-                if (_orderedPayrollDependencyOperationList.TryGetValue(x.GetType(), out int expected) &&
-                    _orderedPayrollDependencyOperationList.TryGetValue(y.GetType(), out int actual))
-                    return expected.CompareTo(actual);
+                if (_orderedPayrollDependencyOperationList.TryGetValue(x.GetType(), out int xRank) &&
+                    _orderedPayrollDependencyOperationList.TryGetValue(y.GetType(), out int yRank))
+                    return xRank.CompareTo(yRank);
 
                 // An unranked type on either side makes x sort after y, so the result is not
                 // symmetric and the order of unranked operations is not defined.
